@@ -35,6 +35,9 @@ namespace KactusServer
             datos.Usuarios = usuarios;
         }
 
+        // milliseconds the server waits after doing a request before it answers
+        public int Demora { get; set; }
+
         public int Puerto
         {
             get { return ((IPEndPoint)escucha.LocalEndpoint).Port; }
@@ -78,6 +81,7 @@ namespace KactusServer
                             case 0x06:                                       // sized envelope: one request
                                 Message pedido = codificador.ReadMessage(new ArraySegment<byte>(Leer(red, LeerTamano(red))), buffers);
                                 ArraySegment<byte> respuesta = codificador.WriteMessage(Responder(sesion, pedido), int.MaxValue, buffers);
+                                Thread.Sleep(Demora);
                                 red.WriteByte(0x06);
                                 EscribirTamano(red, respuesta.Count);
                                 red.Write(respuesta.Array, respuesta.Offset, respuesta.Count);

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using KactusServer;
 using KNmMgbbeBD;
@@ -13,21 +15,31 @@ namespace KNmMgbbeBD.Tests
     /// </summary>
     public class KNmMgbbeTests
     {
-        private static KNmMgbbe SinSesion(int inactividad = 60)
+        private static KNmMgbbe SinSesion(int inactividad = 60, int demora = 0)
         {
             var servidor = new ServidorKactus(0, inactividad, new Dictionary<string, string> { { "ana", "clave" } });
+            servidor.Demora = demora;
             servidor.Iniciar();
             var kactus = new KNmMgbbe();
             kactus.Set_Appserver("localhost", servidor.Puerto.ToString());
             return kactus;
         }
 
-        private static KNmMgbbe Conectar(int inactividad = 60)
+        private static KNmMgbbe Conectar(int inactividad = 60, int demora = 0)
         {
-            KNmMgbbe kactus = SinSesion(inactividad);
+            KNmMgbbe kactus = SinSesion(inactividad, demora);
             object datos;
             string error;
             Assert.Equal(0, kactus.ProgramLogin(new object[] { "ana", "clave" }, out datos, out error));
+            return kactus;
+        }
+
+        // a server slower than this answers after the client has given up on the call
+        private static KNmMgbbe ConectarConPlazo(int milisegundos)
+        {
+            KNmMgbbe kactus = Conectar(demora: 2 * milisegundos);
+            var canal = (IContextChannel)typeof(KNmMgbbe).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus);
+            canal.OperationTimeout = TimeSpan.FromMilliseconds(milisegundos);
             return kactus;
         }
 
@@ -91,6 +103,11 @@ namespace KNmMgbbeBD.Tests
             object propietario = null;
             kactus.AS_Execute("Cargos", "UPDATE", ref parametros, ref propietario);
             Assert.Equal(new object[] { "fecha", "2026-01-01" }, (object[])kactus.AS_GetParams("Cargos", ref propietario));
+
+            // the server kept the rows but answered too late: they are not sent again
+            KNmMgbbe lento = ConectarConPlazo(500);
+            Assert.Throws<COMException>(() => Escribir(lento, "Cargos", new object[] { "C2" }));
+            Assert.Single(Filas(lento, "Cargos", -1, out registros));
         }
 
         [Fact]
@@ -158,6 +175,10 @@ namespace KNmMgbbeBD.Tests
             Assert.Equal(new object[] { "SELECT 1" }, (object[])salida);
             Assert.Equal(1, kactus.EjecutarSQL(new object[] { " " }, out salida, out error));
             Assert.Equal("Sentencia vacía", error);
+
+            // the server ran the statement but answered too late: the client reports it and does not run it again
+            KNmMgbbe lento = ConectarConPlazo(500);
+            Assert.Throws<COMException>(() => lento.EjecutarSQL(new object[] { "UPDATE Cargos SET Sueldo = Sueldo * 2" }, out salida, out error));
         }
 
         [Fact]

@@ -72,15 +72,9 @@ namespace KNmMgbbeBD
                     return retVal;
                             
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                object retVal = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (retVal == null)
-                    return DBNull.Value;
-                else
-                    return retVal;
-                
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -509,14 +503,9 @@ namespace KNmMgbbeBD
                 return r_Int;
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                Object[] p_in = (Object[])pDataIN;
-                object[] p_out;
-                Int32 r_Int = com.EjecutarSQL(p_in, out p_out, out pStError);
-                pDataOUT = p_out;
-                return r_Int;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Midas;
 using KNmMgbbeBD.ServiceReference;
-using System.Security.Cryptography;
 using KactusDiscovery;
 
 namespace KNmMgbbeBD
@@ -43,9 +42,7 @@ namespace KNmMgbbeBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            var test = new ServiceWrapper<IKNmMgbbeWCF>(valueA, valueB);
-
-            this.com = test.Channel;
+            this.com = new ServiceWrapper<IKNmMgbbeWCF>(valueA, valueB).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -148,8 +145,7 @@ namespace KNmMgbbeBD
 
             try
             {
-                object DataRequest = com.AS_DataRequest(ProviderName, (Object[])_Data);
-                return DataRequest;
+                return com.AS_DataRequest(ProviderName, _Data);
             }
             catch (FaultException e)
             {
@@ -158,8 +154,7 @@ namespace KNmMgbbeBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object DataRequest = com.AS_DataRequest(ProviderName, (Object[])_Data);
-                return DataRequest;
+                return com.AS_DataRequest(ProviderName, _Data);
                 
             }
             catch (TimeoutException e)
@@ -176,8 +171,7 @@ namespace KNmMgbbeBD
          {
              try
              {
-                 object GetProviderNames = com.AS_GetProviderNames();
-                 return GetProviderNames;
+                 return com.AS_GetProviderNames();
              }
              catch (FaultException e)
              {
@@ -186,8 +180,7 @@ namespace KNmMgbbeBD
              catch (CommunicationException)
              {
                  InicializaServer();
-                 object GetProviderNames = com.AS_GetProviderNames();
-                 return GetProviderNames;
+                 return com.AS_GetProviderNames();
              }
              catch (TimeoutException e)
              {
@@ -203,8 +196,7 @@ namespace KNmMgbbeBD
         {
             try
             {
-                object GetParams = com.AS_GetParams(ProviderName, ref OwnerData);
-                return GetParams;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -213,8 +205,7 @@ namespace KNmMgbbeBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object GetParams = com.AS_GetParams(ProviderName, ref OwnerData);
-                return GetParams;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
                 
             }
             catch (TimeoutException e)
@@ -231,8 +222,7 @@ namespace KNmMgbbeBD
          {
              try
              {
-                 Object RetVal = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                 return RetVal;
+                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
              }
              catch (FaultException e)
              {
@@ -241,8 +231,7 @@ namespace KNmMgbbeBD
              catch (CommunicationException)
              {
                  InicializaServer();
-                 Object RetVal = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                 return RetVal;                 
+                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
              }
              catch (TimeoutException e)
              {
@@ -356,8 +345,7 @@ namespace KNmMgbbeBD
         {
             try
             {
-                DateTime dtReturn = com.BuscarFechaServidor();
-                return dtReturn;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException e)
             {
@@ -433,8 +421,7 @@ namespace KNmMgbbeBD
             try
             {
                 Object[] p_in = (Object[])pDataIN;
-                Int32 r_Int = com.GenerarRMT(p_in);
-                return r_Int;
+                return com.GenerarRMT(p_in);
             }
             catch (FaultException e)
             {

@@ -11,7 +11,7 @@ using Xunit;
 namespace KNmMgbbeBD.Tests
 {
     /// <summary>
-    /// Each job of KNmMgbbe, driven as the Delphi client does, against the stand-in Kactus app server.
+    /// Each call of KNmMgbbe, driven as the Delphi client does, against the stand-in Kactus app server.
     /// </summary>
     public class KNmMgbbeTests
     {
